@@ -352,7 +352,7 @@ namespace ZenreRa
         }
         private static int toInt(char c)
         {
-            return ((int)c - 64);
+            return ((int)Char.ToUpperInvariant(c) - 64);
         }
     }
 }
