@@ -273,6 +273,7 @@ namespace ZenreRa
                int grpbyColNumber = query.DisplayFields.labelindex(Total.GroupColumn);
                 int SumbyColNumber = query.DisplayFields.labelindex(Total.SumColumn);
                 range.Subtotal(grpbyColNumber, Excel.XlConsolidationFunction.xlSum, new int[] { SumbyColNumber }, tool, Mess, Excel.XlSummaryRow.xlSummaryBelow);
+                tool = false;
             }
         }
         private string cellName(int row, int column)

@@ -130,6 +130,7 @@ namespace ZenreRa.Tests
             Assert.Equal(false, first.PageBreaks);
             Assert.Equal(Excel.XlSummaryRow.xlSummaryBelow, first.SummaryBelowData);
             Assert.Equal(2, sheet.Subtotals[1].GroupBy);
+            Assert.Equal(false, sheet.Subtotals[1].Replace);
         }
 
         [Fact]
