@@ -263,8 +263,8 @@ namespace ZenreRa
             if (query.ExcelExportProperties.Totals == null) return;
             if (query.ExcelExportProperties.Totals.Count == 0) return;
             
-            Boolean tool = true;
-            Boolean Mess = false;
+            Boolean replace = true;
+            Boolean pageBreaks = false;
             
             //foreach to seek on each and every Totals definition 
             foreach (DataPA.Utils.QueryEngine.ExcelExportProperties.SubTotalDefinition Total in query.ExcelExportProperties.Totals)
@@ -272,8 +272,8 @@ namespace ZenreRa
                 //seek through each Column for finding matching columns (grpbyColNumber, SumbyColNumber)
                int grpbyColNumber = query.DisplayFields.labelindex(Total.GroupColumn);
                 int SumbyColNumber = query.DisplayFields.labelindex(Total.SumColumn);
-                range.Subtotal(grpbyColNumber, Excel.XlConsolidationFunction.xlSum, new int[] { SumbyColNumber }, tool, Mess, Excel.XlSummaryRow.xlSummaryBelow);
-                tool = false;
+                range.Subtotal(grpbyColNumber, Excel.XlConsolidationFunction.xlSum, new int[] { SumbyColNumber }, replace, pageBreaks, Excel.XlSummaryRow.xlSummaryBelow);
+                replace = false;
             }
         }
         private string cellName(int row, int column)
