@@ -239,18 +239,14 @@ namespace ZenreRa
 
             for (int c = 0; c < this.dataTable.Columns.Count; c++)
             {
-                DataColumn dc = this.dataTable.Columns[c];
                 this.worksheet.Cells[row, c + col] = this.dataTable.Columns[c].ColumnName;
             }
 
             //Style the header
-            Excel.Font font;
-
             Excel.Range headerrange;
             headerrange = this.worksheet.get_Range(p_startingCell, cellName(row, col + this.dataTable.Columns.Count - 1));
             
-            font = headerrange.Font;
-            font.Bold = true;
+            headerrange.Font.Bold = true;
 
             headerrange.Interior.Color = Color.FromArgb(66, 68, 70);
             headerrange.Font.Color = Color.White;
@@ -353,7 +349,7 @@ namespace ZenreRa
         }
         private static int toInt(char c)
         {
-            return ((int)Char.ToUpperInvariant(c) - 64);
+            return (Char.ToUpperInvariant(c) - 64);
         }
     }
 }
